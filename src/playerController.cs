@@ -104,7 +104,6 @@ public class playerController : MonoBehaviourPunCallbacks
         if (!photonView.IsMine)
             return;
 
-        scrollCheck();
         //inout
         float hmove = -Input.GetAxisRaw("Horizontal");
         float vmove = Input.GetAxisRaw("Vertical");

@@ -199,8 +199,7 @@ namespace UnityEngine
             return coroutine;
         }
 
-        // As in Unity, this stops only coroutines started by that name; none are here.
-        public void StopCoroutine(string methodName) { }
+        public void StopAllCoroutines() => gameObject.scene.routines.RemoveAll(c => c.owner == this);
     }
 
     public class ScriptableObject : Object

@@ -61,7 +61,7 @@ public class JobTests
         Play("A", 10);
         Assert.Equal(start.z + 0.4f, Me.transform.position.z, 3);
         Play("scroll:1");
-        Assert.StartsWith("SPEED :140 |", Report());
+        Assert.StartsWith("SPEED :120 |", Report());
         Play("scroll:1", 10);
         Assert.StartsWith("SPEED :200 |", Report());
         Play("scroll:-1", 10);
@@ -94,9 +94,12 @@ public class JobTests
     {
         Play("Space");
         Play("", 3);
-        Assert.True(Me.transform.position.y > 0.1f);
+        float height = Me.transform.position.y;
+        Assert.True(height > 0.1f);
         Play("", 40);
         Assert.Equal(0, Me.transform.position.y, 3);
+        Play("Space", 4); // held, it pushes once
+        Assert.Equal(height, Me.transform.position.y, 3);
     }
 
     [Fact]
@@ -122,6 +125,9 @@ public class JobTests
         Assert.True(Me.crouchingCollider.activeSelf);
         Assert.Equal(1.2f, Me.playerCam.transform.localPosition.y, 2);
         Assert.True(Copy(1).crouchingCollider.activeSelf);
+        var x = Me.transform.position.x;
+        Play("W LeftShift", 10); // crouched sprint: maxSpeed × crouchModifier
+        Assert.Equal(x + 10 * 200 * 0.02f * 0.02f, Me.transform.position.x, 3);
         Play("C");
         Play("", 40);
         Assert.True(Me.standingCollider.activeSelf);
@@ -229,6 +235,12 @@ public class JobTests
         Play("", 10);
         Assert.Contains("| 30 // 89 |", Report());
         Assert.Contains("Rifle shown", Report());
+        Play("Mouse0");
+        Play("Alpha2");
+        Play("R");
+        Play("Alpha1"); // switching stops the pistol's reload
+        Play("", 40);
+        Assert.Contains("| 29 // 89 |", Report());
     }
 
     [Fact]

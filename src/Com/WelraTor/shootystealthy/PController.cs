@@ -77,7 +77,7 @@ namespace Com.WelraTor.shootystealthy
 
             //keybinds
             bool sprint = Input.GetKey(SprintKey);
-            bool jump = Input.GetKey(jumpKey);
+            bool jump = Input.GetKeyDown(jumpKey);
             bool crouch = Input.GetKeyDown(crouchKey);
 
 
@@ -127,7 +127,7 @@ namespace Com.WelraTor.shootystealthy
             }
             else if (crouched)
             {
-                speed = maxSpeed;
+                speed = maxSpeed * crouchModifier;
                 headBob(MovementCounter, 0.03f, 0.02f);
                 MovementCounter += Time.deltaTime * 1.5f;
             }
@@ -159,8 +159,6 @@ namespace Com.WelraTor.shootystealthy
         {
             if (!photonView.IsMine)
                 return;
-
-            scrollCheck();
 
             //input
             float hmove = -Input.GetAxisRaw("Horizontal");
@@ -199,11 +197,11 @@ namespace Com.WelraTor.shootystealthy
                 slideTime = SlideLength;
                 if (isSprinting)
                 {
+                    adjustspeed = maxSpeed;
                     if (crouched)
                     {
                         adjustspeed *= crouchModifier;
                     }
-                    adjustspeed = maxSpeed;
                 }
 
                 direction = transform.TransformDirection(direction);
@@ -252,7 +250,7 @@ namespace Com.WelraTor.shootystealthy
 
 
             //if sliding effects
-            if (isSliding)
+            if (sliding)
             {
                 playerCam.fieldOfView = Mathf.Lerp(playerCam.fieldOfView, baseFov * sprintFovMod, Time.deltaTime);
 

@@ -62,8 +62,8 @@ namespace Com.WelraTor.shootystealthy
                             if (currentCooldown <= 0)
                             {
                                 if (loadout[currentIndex].FireBullet())
-                                    photonView.RPC("shoot", RpcTarget.AllBuffered);
-                                else
+                                    photonView.RPC("shoot", RpcTarget.All);
+                                else if (!isReloading)
                                     StartCoroutine(reload(loadout[currentIndex].reloadTime));
                             }
 
@@ -77,15 +77,15 @@ namespace Com.WelraTor.shootystealthy
                             if (currentCooldown <= 0)
                             {
                                 if (loadout[currentIndex].FireBullet())
-                                    photonView.RPC("shoot", RpcTarget.AllBuffered);
-                                else
+                                    photonView.RPC("shoot", RpcTarget.All);
+                                else if (!isReloading)
                                     StartCoroutine(reload(loadout[currentIndex].reloadTime));
                             }
 
                         }
                     }
 
-                    if (Input.GetKey(reloadKey))
+                    if (Input.GetKey(reloadKey) && !isReloading)
                         StartCoroutine(reload(loadout[currentIndex].reloadTime));
 
                     //cooldown
@@ -132,7 +132,10 @@ namespace Com.WelraTor.shootystealthy
             if (currentWeapon != null)
             {
                 if (isReloading)
-                    StopCoroutine("reload");
+                {
+                    StopAllCoroutines();
+                    isReloading = false;
+                }
                 Destroy(currentWeapon);
             }
 
