@@ -63,7 +63,7 @@ namespace Com.WelraTor.shootystealthy
                             {
                                 if (loadout[currentIndex].FireBullet())
                                     photonView.RPC("shoot", RpcTarget.All);
-                                else if (!isReloading)
+                                else
                                     StartCoroutine(reload(loadout[currentIndex].reloadTime));
                             }
 
@@ -78,14 +78,14 @@ namespace Com.WelraTor.shootystealthy
                             {
                                 if (loadout[currentIndex].FireBullet())
                                     photonView.RPC("shoot", RpcTarget.All);
-                                else if (!isReloading)
+                                else
                                     StartCoroutine(reload(loadout[currentIndex].reloadTime));
                             }
 
                         }
                     }
 
-                    if (Input.GetKey(reloadKey) && !isReloading)
+                    if (Input.GetKey(reloadKey))
                         StartCoroutine(reload(loadout[currentIndex].reloadTime));
 
                     //cooldown
@@ -110,6 +110,8 @@ namespace Com.WelraTor.shootystealthy
 
         private IEnumerator reload(float waitTime)
         {
+            if (isReloading)
+                yield break;
             isReloading = true;
             currentWeapon.SetActive(false);
             yield return new WaitForSeconds(waitTime);
