@@ -258,7 +258,7 @@ public class JobTests
         var gun = ScriptableObject.CreateInstance<Gun>();
         gun.clipSize = 10;
         gun.Totalammo = 4;
-        gun.intitialize();
+        gun.initialize();
         while (gun.FireBullet()) { }
         gun.reload();
         Assert.Equal((4, 0), (gun.returnClip(), gun.getStash()));

@@ -43,7 +43,7 @@ namespace Com.WelraTor.shootystealthy
             CurrentAmmo -= clip;
         }
 
-        public void intitialize()
+        public void initialize()
         {
             CurrentAmmo = Totalammo;
             clip = clipSize;

@@ -103,7 +103,7 @@ namespace Com.WelraTor.shootystealthy
         {
             //initialize all guns
             foreach (Gun g in loadout)
-                g.intitialize();
+                g.initialize();
             equip(0);
 
         }
