@@ -154,7 +154,7 @@ public class playerController : MonoBehaviourPunCallbacks
 
     void scrollCheck()
     {
-        Vector2 mouseScroll = new Vector2(Input.mouseScrollDelta.x, Input.mouseScrollDelta.y);
+        Vector2 mouseScroll = Input.mouseScrollDelta;
 
         if(mouseScroll.y>0)
         {

@@ -308,7 +308,7 @@ namespace Com.WelraTor.shootystealthy
 
         void scrollCheck()
         {
-            Vector2 mouseScroll = new Vector2(Input.mouseScrollDelta.x, Input.mouseScrollDelta.y);
+            Vector2 mouseScroll = Input.mouseScrollDelta;
 
             if (mouseScroll.y > 0)
             {
@@ -376,13 +376,13 @@ namespace Com.WelraTor.shootystealthy
         public int maxHealth = 100;
         void refreshHealthBar()
         {
-            float healthRatio = (float)currentHealth / (float)maxHealth;
+            float healthRatio = (float)currentHealth / maxHealth;
             UiHealthBar.localScale = Vector3.Lerp(UiHealthBar.localScale, new Vector3(healthRatio, 1, 1), Time.deltaTime * 8f);
         }
 
         void refreshStaminaBar()
         {
-            float staminaRatio = (float)currentStamina / (float)stamina;
+            float staminaRatio = currentStamina / stamina;
             UiStaminaBar.localScale = Vector3.Lerp(UiStaminaBar.localScale, new Vector3(staminaRatio, 1, 1), Time.deltaTime * 8f);
         }
 
